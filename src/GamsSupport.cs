@@ -58,13 +58,13 @@ namespace SolverStudio
             double[] Vals = new double[1]; // Values we need for GAMS (0 will do nicely)
             // Receives the symbol position from gdxFindSymbol and is not used otherwise.
             int symIndex = 0; // Symbol position in GDX file to be written
-            IronPython.Runtime.List pList;
+            IronPython.Runtime.PythonList pList;
             try
             {
                 /* Create the symbol (set) with the number of elements */
-                if (DataItems[name] is IronPython.Runtime.List)
+                if (DataItems[name] is IronPython.Runtime.PythonList)
                 {
-                    pList = (IronPython.Runtime.List)DataItems[name];
+                    pList = (IronPython.Runtime.PythonList)DataItems[name];
                     if (pList != null)
                     {
                         /* GDX files throw an error when attempting to write a set with zero elements */
@@ -452,7 +452,7 @@ namespace SolverStudio
                                     {
                                         double tmp;
                                         // Add compound records to the python dictionary
-                                        var keyList = new IronPython.Runtime.List();
+                                        var keyList = new IronPython.Runtime.PythonList();
                                         // Keys that parse as doubles go into the tuple as numbers,
                                         // so a key like "3" matches the Python key 3.0.
                                         foreach (string s in keys.TakeWhile(s => s != null))

@@ -4,6 +4,7 @@ using System.Linq;
 using IronPython.Hosting;
 using IronPython.Runtime;
 using IronPython.Runtime.Types;
+using List = IronPython.Runtime.PythonList;
 using System.Windows.Forms;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -43,15 +44,6 @@ namespace SolverStudio
             {
                 throw new DataItemRuntimeException("SolverStudio Error: The " + _name + " is read-only and cannot be changed from Python.");
             }
-        }
-
-        /// <summary>
-        /// Slice assignment goes through this path rather than the indexer, so it has to be blocked
-        /// as well.
-        /// </summary>
-        public override void __setslice__(int start, int stop, object value)
-        {
-            throw new DataItemRuntimeException("SolverStudio Error: The " + _name + " is read-only and cannot be changed from Python.");
         }
 
         public override object this[int key]

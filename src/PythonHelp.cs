@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using IronPython.Hosting;
 using IronPython.Runtime;
 using IronPython.Runtime.Types;
+using List = IronPython.Runtime.PythonList;
 using System.Windows.Forms;
 
 
@@ -71,12 +72,12 @@ namespace SolverStudio
 
             List combinedResult = new List();
             if(first is List || first is PythonTuple)
-                combinedResult.extend(first);
+                combinedResult.extend(new PythonTuple(first));
             else
                 combinedResult.append(first);
 
             if(second is List || second is PythonTuple)
-                combinedResult.extend(second);
+                combinedResult.extend(new PythonTuple(second));
             else
                 combinedResult.append(second);
 

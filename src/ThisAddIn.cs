@@ -17,7 +17,6 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using Microsoft.Office.Tools.Excel;
 using VSTO = Microsoft.Office.Tools;
 using Excel = Microsoft.Office.Interop.Excel;
 using Office = Microsoft.Office.Core;
@@ -104,12 +103,12 @@ namespace SolverStudio
         /// Suffix stripped from a path by GetAssociatedAMPLLicenseMgr to reduce a full exe path to
         /// its folder.
         /// </summary>
-        public readonly string AMPLExeName;
+        public readonly string AMPLExeName = "AMPL.exe";
         /// <summary>
         /// Joined to that folder to find the licence manager exe. Without its extension, it is also
         /// the process name that GetRunningAMPLLicenseMgrPath searches for.
         /// </summary>
-        public readonly string AMPLLicenseMgrExeName;
+        public readonly string AMPLLicenseMgrExeName = "amplLicenseMgr.exe";
 
         /// <summary>
         /// Only the two workbook collections are built here, so the workbook event handlers can use
@@ -224,6 +223,42 @@ namespace SolverStudio
             {
                 return _taskPaneIsShared;
             }
+        }
+
+        /// <summary>
+        /// Names the main thread, reads the Excel version (one shared task pane before Excel 2013,
+        /// one per workbook window after), creates the helpers, hooks the Application events,
+        /// removes old registrations of the helper add-in and reactivates any manager of the
+        /// active workbook.
+        /// </summary>
+        private void ThisAddIn_Startup(object sender, System.EventArgs e)
+        {
+            if (Thread.CurrentThread.Name == null)
+                Thread.CurrentThread.Name = "SolverStudio Main Thread";
+            mainThreadName = Thread.CurrentThread.Name;
+
+            _excelVersion = (int)double.Parse(Application.Version, System.Globalization.CultureInfo.InvariantCulture);
+            _taskPaneIsShared = _excelVersion < 15;
+
+            _languageMgr = new LanguageMgr();
+            ExeFinders = new ExeFinders.ExeFinders();
+            InteractiveExes = new InteractiveExes.InteractiveExes();
+
+            AppDomain.CurrentDomain.FirstChanceException += FirstChanceHandler;
+
+            Application.NewWorkbook += Application_NewWorkbook;
+            Application.WorkbookOpen += Application_WorkbookOpen;
+            Application.WorkbookActivate += Application_WorkbookActivate;
+            Application.WorkbookDeactivate += Application_WorkbookDeactivate;
+            Application.WorkbookBeforeClose += Application_WorkbookBeforeClose;
+            Application.SheetActivate += Application_SheetActivate;
+            Application.SheetDeactivate += Application_SheetDeactivate;
+            Application.WindowActivate += Application_WindowActivate;
+            Application.WindowDeactivate += Application_WindowDeactivate;
+
+            UninstallSolverStudioToolsAddin();
+
+            ReActivateAnyCurrentWorkbookMgr();
         }
 
         /// <summary>

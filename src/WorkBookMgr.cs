@@ -5,7 +5,6 @@ using Microsoft.Office.Core;
 using System.IO;
 using System.Windows.Forms;
 using System.Reflection;
-using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using Microsoft.Scripting;
 using Microsoft.Scripting.Hosting;
 using IronPython;
@@ -56,6 +55,35 @@ namespace SolverStudio
         {
             _workbook = null;
             _thisAddIn = null;
+        }
+
+        /// <summary>
+        /// Manages the models of the workbook: reads any stored in it, takes its task pane (the
+        /// shared one when the pane is shared) and follows the workbook's events. activate makes
+        /// it the active manager at once.
+        /// </summary>
+        public WorkBookMgr(Excel.Workbook workbook, ThisAddIn thisAddIn, bool activate)
+        {
+            _workbook = workbook;
+            _thisAddIn = thisAddIn;
+            _workbookNameAtCreation = workbook.Name;
+            _taskPaneMgr = TaskPaneMgr.GetTaskPaneMgr(workbook);
+
+            if (!ReadAnyStoredFilesFromCustomXMLPart())
+            {
+                _storedFiles = new StoredFilesListClass();
+                _storedFiles.WorkBookMgr = this;
+            }
+
+            _workbook.Activate += Workbook_WorkbookActivate;
+            _workbook.Deactivate += Workbook_WorkbookDeactivate;
+            _workbook.BeforeSave += Workbook_WorkbookBeforeSave;
+            _workbook.SheetActivate += Workbook_SheetActivate;
+            _workbook.WindowActivate += WorkBookMgr_WindowActivate;
+            _workbook.WindowDeactivate += WorkBookMgr_WindowDeactivate;
+
+            if (activate)
+                Workbook_WorkbookActivate();
         }
 
         private void WorkBookMgr_WindowActivate(Excel.Window Wn)

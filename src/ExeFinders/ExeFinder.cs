@@ -1,0 +1,8 @@
+// PLACEHOLDER: to be written
+namespace SolverStudio.ExeFinders
+{
+    public class ExeFinder
+    {
+        public string FindExe(bool mustExist = true) { throw new System.NotImplementedException(); }
+    }
+}

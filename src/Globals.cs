@@ -1,0 +1,14 @@
+namespace SolverStudio
+{
+    /// <summary>
+    /// VSTO's generated access point: the running add-in, set when the host initialises it.
+    /// </summary>
+    internal sealed partial class Globals
+    {
+        private Globals()
+        {
+        }
+
+        internal static ThisAddIn ThisAddIn { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+// PLACEHOLDER: to be written
+namespace SolverStudio
+{
+    public class ManagedDataItems
+    {
+        public object this[string name] { get { throw new System.NotImplementedException(); } set { throw new System.NotImplementedException(); } }
+    }
+}

@@ -1,0 +1,5 @@
+// PLACEHOLDER: to be written
+namespace SolverStudio
+{
+    public class SettingsForm : System.Windows.Forms.Form { }
+}

@@ -1,0 +1,5 @@
+// PLACEHOLDER: to be written
+namespace SolverStudio
+{
+    public class SupportItemNotFoundException : SolverStudioException { public SupportItemNotFoundException(string m) : base(m) { } }
+}
