@@ -1106,8 +1106,8 @@ end
         /// </summary>
         public string FindFileOnSystemPath(string fileName)
         {
-            string paths = Environment.GetEnvironmentVariable("path");
-            string[] pathList = paths.Split(';');
+            string paths = Environment.GetEnvironmentVariable("PATH");
+            string[] pathList = paths.Split(Path.PathSeparator);
 
             foreach (string path in pathList)
             {
