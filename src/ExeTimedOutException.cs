@@ -1,5 +1,13 @@
-// PLACEHOLDER: to be written
+using System;
+
 namespace SolverStudio
 {
-    public class ExeTimedOutException : SolverStudioException { }
+    /// <summary>
+    /// Thrown by ExeRunner when a program is still running at the end of the time it was given.
+    /// </summary>
+    [Serializable]
+    public class ExeTimedOutException : SolverStudioException
+    {
+        public ExeTimedOutException(string message) : base(message) { }
+    }
 }

@@ -1,5 +1,14 @@
-// PLACEHOLDER: to be written
+using System;
+
 namespace SolverStudio
 {
-    public class SupportItemNotFoundException : SolverStudioException { public SupportItemNotFoundException(string m) : base(m) { } }
+    /// <summary>
+    /// Thrown when a support file, folder or program must exist but none of the places searched
+    /// holds it; the message names those places.
+    /// </summary>
+    [Serializable]
+    public class SupportItemNotFoundException : SolverStudioException
+    {
+        public SupportItemNotFoundException(string message) : base(message) { }
+    }
 }
