@@ -427,6 +427,8 @@ namespace Microsoft.Office.Interop.Excel
                 Worksheet other = _workbook.Worksheets.Find(value);
                 if (other != null && other != this)
                     throw Events.Error("That name is already taken. Try a different one.");
+                foreach (Name n in _workbook.Names)
+                    n.RefersTo = n.RefersTo.Replace("=" + Reference.QuoteSheet(_name) + "!", "=" + Reference.QuoteSheet(value) + "!");
                 _name = value;
                 _workbook.Saved = false;
             }
@@ -465,6 +467,8 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>Removes the sheet; its names go with it, and reading its name afterwards throws.</summary>
         public void Delete()
         {
+            if (_workbook.Worksheets.Count == 1)
+                throw Events.Error("A workbook must contain at least one visible worksheet.");
             bool wasActive = ReferenceEquals((object)_workbook.ActiveSheet, this);
             _workbook.Worksheets.Remove(this);
             _workbook.Names.RemoveReferringTo(this);

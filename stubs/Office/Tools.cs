@@ -104,7 +104,8 @@ namespace Microsoft.Office.Tools
         }
 
         /// <summary>Host side: the add-in's ribbons.</summary>
-        public IRibbonExtension[] GetRibbons() { return CreateRibbonObjects(); }
+        public IRibbonExtension[] GetRibbons() { return _ribbons ?? (_ribbons = CreateRibbonObjects()); }
+        private IRibbonExtension[] _ribbons;
 
         /// <summary>Host side: shuts the add-in down.</summary>
         public void StopAddIn() { OnShutdown(); }
