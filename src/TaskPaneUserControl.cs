@@ -25,10 +25,11 @@ namespace SolverStudio
             foreach (var language in Globals.ThisAddIn.LanguageMgr.Languages)
                 _languageMenu.Add(language.Value.DisplayName, (sender, e) => ChooseLanguage(language.Key)).Tag = language.Key;
 
-            _toolStrip = new ToolStrip(
+            _toolStrip = new ToolStrip();
+            _toolStrip.Items.AddRange(new ToolStripItem[] {
                 new ToolStripMenuItem("Run", null, runToolStripMenuItem_Click),
                 _languageMenu.ToolStripMenuItem,
-                new ToolStripMenuItem("Import GDX...", null, new SafeEventHandler(importGDXToolStripMenuItem_Click).RunEvent));
+                new ToolStripMenuItem("Import GDX...", null, new SafeEventHandler(importGDXToolStripMenuItem_Click).RunEvent) });
 
             // Docking goes from the last control added, so the editor fills what the others leave
             Controls.Add(_editorTextBox);
