@@ -109,5 +109,11 @@ namespace SolverStudio
             return true;
         }
 
+        // Python 3 deletes the name bound by "except ... as e" at the end of the handler.
+        public override bool TryDeleteMember(DeleteMemberBinder key)
+        {
+            return _baseScope.RemoveVariable(key.Name);
+        }
+
     }
 }

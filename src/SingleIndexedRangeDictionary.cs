@@ -49,6 +49,8 @@ namespace SolverStudio
         {
             _index.ReadValuesFromSheet();
             _data.ReadValuesFromSheet();
+            if (_index.Count != _data.Count)
+                throw new DataItemCreationException("SolverStudio Error: The index " + _index.Address + " for the data item '" + _name + "' has " + _index.Count.ToString() + " values, which makes it incompatible with this data (which has " + _data.Count.ToString() + " values).");
 
             // The index and the data are walked in step, so entry i of one pairs with entry i of
             // the other.
