@@ -1777,6 +1777,13 @@ end
                             p += 4;
                             j += 4;
                         }
+                        else
+                        {
+                            // Not a marker: the '_' is kept as it is
+                            sb.Append(*p);
+                            ++p;
+                            ++j;
+                        }
                     }
                     else
                     {

@@ -247,6 +247,7 @@ namespace SolverStudio.Tests
             Assert.Equal("yield", addIn.UnEscapedDataItemName("_001"));
             Assert.Equal("x.", addIn.UnEscapedDataItemName("x_00_"));
             Assert.Equal("a_0", addIn.UnEscapedDataItemName("a_0"));
+            Assert.Equal("x_002", addIn.UnEscapedDataItemName("x_002"));
         }
 
         [Fact]
