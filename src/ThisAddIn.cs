@@ -937,9 +937,9 @@ end
         }
 
         /// <summary>
-        /// Joins two semicolon-separated path lists and avoids the obvious duplicates. Example:
-        /// ("a;b","b") gives "a;b", ("a","a;c") gives "a;c", ("a;","b") gives "a;b", ("a","b")
-        /// gives "a;b".
+        /// Joins two path lists (separated by Path.PathSeparator, ';' on Windows) and avoids the
+        /// obvious duplicates. Example: ("a;b","b") gives "a;b", ("a","a;c") gives "a;c", ("a;","b")
+        /// gives "a;b", ("a","b") gives "a;b".
         /// </summary>
         public string JoinPaths(string p1, string p2)
         {
@@ -951,11 +951,11 @@ end
                 return p1;
             // Only a trailing match is detected. A copy of p2 in the middle of p1 does not stop it
             // being appended again.
-            if (p1.EndsWith(";" + p2))
+            if (p1.EndsWith(Path.PathSeparator + p2))
                 return p1;
-            if (p2.StartsWith(p1 + ";"))
+            if (p2.StartsWith(p1 + Path.PathSeparator))
                 return p2;
-            return p1 + (p1.EndsWith(";") ? "" : ";") + p2;
+            return p1 + (p1.EndsWith(Path.PathSeparator.ToString()) ? "" : Path.PathSeparator.ToString()) + p2;
         }
 
         /// <summary>

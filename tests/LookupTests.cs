@@ -202,13 +202,14 @@ namespace SolverStudio.Tests
         public void JoinPathsAvoidsTheObviousDuplicates()
         {
             ThisAddIn addIn = Start();
+            char s = System.IO.Path.PathSeparator;
 
             Assert.Equal("b", addIn.JoinPaths("", "b"));
             Assert.Equal("a", addIn.JoinPaths("a", "a"));
-            Assert.Equal("a;b", addIn.JoinPaths("a;b", "b"));
-            Assert.Equal("a;c", addIn.JoinPaths("a", "a;c"));
-            Assert.Equal("a;b", addIn.JoinPaths("a;", "b"));
-            Assert.Equal("b;a;b", addIn.JoinPaths("b;a", "b"));
+            Assert.Equal("a" + s + "b", addIn.JoinPaths("a" + s + "b", "b"));
+            Assert.Equal("a" + s + "c", addIn.JoinPaths("a", "a" + s + "c"));
+            Assert.Equal("a" + s + "b", addIn.JoinPaths("a" + s, "b"));
+            Assert.Equal("b" + s + "a" + s + "b", addIn.JoinPaths("b" + s + "a", "b"));
         }
 
         [Fact]
