@@ -913,7 +913,7 @@ namespace SolverStudio
 
             // Group 1 captures the file name without its folder or its .gdx extension. If there is
             // no match, the name is empty.
-            regex = @".*\\(.+)\.gdx";
+            regex = @".*[\\/](.+)\.gdx";
 
             // File name without path
             string addstr = string.Empty;
