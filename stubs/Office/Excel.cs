@@ -69,7 +69,6 @@ namespace Microsoft.Office.Interop.Excel
         public bool CellEditMode { get; set; }
         public Workbook ActiveWorkbook { get { return _activeWorkbook; } }
         public dynamic ActiveSheet { get { return _activeWorkbook == null ? null : _activeWorkbook.ActiveSheet; } }
-        public Window ActiveWindow { get { return _activeWorkbook == null ? null : _activeWorkbook.Windows[1]; } }
 
         public event AppEvents_NewWorkbookEventHandler NewWorkbook;
         public event AppEvents_WorkbookOpenEventHandler WorkbookOpen;
@@ -246,7 +245,6 @@ namespace Microsoft.Office.Interop.Excel
         public bool IsAddin { get; set; }
         public bool Saved { get; set; }
         public Sheets Worksheets { get; private set; }
-        public Sheets Sheets { get { return Worksheets; } }
         public Names Names { get; private set; }
         public CustomXMLParts CustomXMLParts { get; private set; }
         public Windows Windows { get; private set; }
@@ -333,7 +331,6 @@ namespace Microsoft.Office.Interop.Excel
 
         public int Count { get { return _list.Count; } }
         public IEnumerator GetEnumerator() { return _list.ToList().GetEnumerator(); }
-        internal List<Worksheet> List { get { return _list; } }
 
         public object this[object index]
         {
@@ -409,7 +406,6 @@ namespace Microsoft.Office.Interop.Excel
         internal Workbook Workbook { get { return _workbook; } }
         public Names Names { get; private set; }
         public Outline Outline { get; private set; }
-        public int Index { get { return _workbook.Worksheets.List.IndexOf(this) + 1; } }
 
         /// <summary>A name Excel would refuse (empty, too long, reserved characters, or taken) throws.</summary>
         public string Name
@@ -453,7 +449,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             Name name = Names.Find(reference) ?? _workbook.Names.Find(reference);
             if (name != null) return name.RefersToRange;
-            Range r = Reference.Parse(_workbook, this, reference, false);
+            Range r = Reference.Parse(_workbook, this, reference);
             if (r == null) throw Events.Error("Method 'Range' of object '_Worksheet' failed");
             return r;
         }
@@ -531,7 +527,6 @@ namespace Microsoft.Office.Interop.Excel
 
         public Worksheet Worksheet { get { return _sheet; } }
         public Application Application { get { return _sheet.Application; } }
-        public dynamic Parent { get { return _sheet; } }
         public int Row { get; private set; }
         public int Column { get; private set; }
         internal int LastRow { get; private set; }
@@ -641,8 +636,6 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        public dynamic Value { get { return Value2; } set { Value2 = value; } }
-
         public string Address { get { return get_Address(); } }
 
         public string get_Address(object RowAbsolute = null, object ColumnAbsolute = null, XlReferenceStyle ReferenceStyle = XlReferenceStyle.xlA1,
@@ -694,20 +687,17 @@ namespace Microsoft.Office.Interop.Excel
 
         /// <summary>"=Sheet1!$A$1:$B$2" for a range, or a constant such as "=\"Row\"".</summary>
         public string RefersTo { get; internal set; }
-        public string Value { get { return RefersTo; } }
 
         /// <summary>The range the name refers to; a constant has none, and asking throws.</summary>
         public Range RefersToRange
         {
             get
             {
-                Range r = Reference.Parse(_workbook, Sheet, RefersTo.TrimStart('='), false);
+                Range r = Reference.Parse(_workbook, Sheet, RefersTo.TrimStart('='));
                 if (r == null) throw Events.Error("Application-defined or object-defined error");
                 return r;
             }
         }
-
-        public void Delete() { _workbook.Names.Remove(this); }
     }
 
     /// <summary>The defined names of a workbook (sheet == null) or of a sheet. All of them are kept in the workbook's collection.</summary>
@@ -771,7 +761,7 @@ namespace Microsoft.Office.Interop.Excel
             else if (RefersTo is string)
                 refersTo = (string)RefersTo;
             else if (RefersToR1C1 is string)
-                refersTo = Reference.R1C1ToA1(_workbook, _sheet, (string)RefersToR1C1);
+                refersTo = Reference.R1C1ToA1((string)RefersToR1C1);
             else
                 throw Events.Error("A name needs RefersTo or RefersToR1C1.");
             if (!refersTo.StartsWith("=")) refersTo = "=" + refersTo;
@@ -782,8 +772,6 @@ namespace Microsoft.Office.Interop.Excel
             _workbook.Saved = false;
             return n;
         }
-
-        internal void Remove(Name n) { _all.Remove(n); }
 
         internal void RemoveReferringTo(Worksheet sheet)
         {
@@ -817,7 +805,7 @@ namespace Microsoft.Office.Interop.Excel
         private static readonly Regex CellA1 = new Regex(@"^\$?([A-Za-z]{1,3})\$?(\d+)$");
 
         /// <summary>"Sheet1!$A$1:$B$2", "'My sheet'!A1" or "A1" (on defaultSheet); null when it is no reference.</summary>
-        public static Range Parse(Workbook wb, Worksheet defaultSheet, string reference, bool r1c1)
+        public static Range Parse(Workbook wb, Worksheet defaultSheet, string reference)
         {
             string addr = reference.Trim();
             Worksheet sheet = defaultSheet;
@@ -848,7 +836,7 @@ namespace Microsoft.Office.Interop.Excel
         private static readonly Regex CellR1C1 = new Regex(@"R(\d+)C(\d+)", RegexOptions.IgnoreCase);
 
         /// <summary>"='Sheet'!R2C3:R5C3" becomes "='Sheet'!$C$2:$C$5"; a constant stays as it is.</summary>
-        public static string R1C1ToA1(Workbook wb, Worksheet sheet, string formula)
+        public static string R1C1ToA1(string formula)
         {
             return CellR1C1.Replace(formula, m => A1(int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value)));
         }

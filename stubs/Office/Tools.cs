@@ -59,13 +59,6 @@ namespace Microsoft.Office.Tools
             return pane;
         }
 
-        public bool Remove(CustomTaskPane pane)
-        {
-            bool removed = _panes.Remove(pane);
-            RaiseChanged();
-            return removed;
-        }
-
         public int Count { get { return _panes.Count; } }
         public CustomTaskPane this[int index] { get { return _panes[index]; } }
         public IEnumerator<CustomTaskPane> GetEnumerator() { return _panes.ToList().GetEnumerator(); }

@@ -22,7 +22,7 @@ namespace Microsoft.Office.Interop.Excel
                 Worksheet ws = wb.Worksheets.AddSheet(null, (string)s.Attribute("Name"));
                 foreach (XElement c in s.Elements("Cell"))
                 {
-                    Range cell = Reference.Parse(wb, ws, (string)c.Attribute("Ref"), false);
+                    Range cell = Reference.Parse(wb, ws, (string)c.Attribute("Ref"));
                     string type = (string)c.Attribute("Type") ?? "String";
                     object value = type == "Number" ? (object)double.Parse(c.Value, CultureInfo.InvariantCulture)
                         : type == "Boolean" ? (object)bool.Parse(c.Value) : c.Value;
