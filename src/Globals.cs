@@ -10,5 +10,10 @@ namespace SolverStudio
         }
 
         internal static ThisAddIn ThisAddIn { get; set; }
+
+        /// <summary>
+        /// The add-in's ribbon, set when the host asks the add-in for it.
+        /// </summary>
+        internal static SolverStudioRibbon Ribbon { get; set; }
     }
 }

@@ -31,6 +31,19 @@ namespace SolverStudio
             group.Items.AddRange(new RibbonControl[] { ToggleBtnShowTaskPane, BtnSolve, BtnExamples, BtnSettings, BtnAbout });
             tab.Groups.Add(group);
             Tabs.Add(tab);
+            Globals.ThisAddIn.Application.WindowActivate += (wb, wn) => ShowTaskPaneState();
+            Globals.ThisAddIn.Application.WindowDeactivate += (wb, wn) => ShowTaskPaneState();
+        }
+
+        /// <summary>
+        /// Presses Show Model exactly when the active workbook's model pane is visible, so that a
+        /// click, which flips the button before it runs, always flips the pane. Called when a
+        /// model pane is shown or hidden and when a window is activated or deactivated.
+        /// </summary>
+        internal void ShowTaskPaneState()
+        {
+            WorkBookMgr mgr = WorkBookMgr.ActiveWorkBookMgr;
+            ToggleBtnShowTaskPane.Checked = mgr != null && mgr.TaskPaneMgr.TaskPane.Visible;
         }
     }
 }

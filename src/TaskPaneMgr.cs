@@ -25,6 +25,7 @@ namespace SolverStudio
             _taskPaneControl = new TaskPaneUserControl();
             _viewerTaskPaneControl = new TaskPaneUserControl2();
             _taskPane = AddPane(_taskPaneControl, "SolverStudio", workbook);
+            _taskPane.VisibleChanged += (s, e) => Globals.Ribbon.ShowTaskPaneState();
             _viewerTaskPane = AddPane(_viewerTaskPaneControl, "SolverStudio Viewer", workbook);
         }
 

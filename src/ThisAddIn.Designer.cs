@@ -25,7 +25,7 @@ namespace SolverStudio
 
         protected override Microsoft.Office.Tools.Ribbon.IRibbonExtension[] CreateRibbonObjects()
         {
-            return new Microsoft.Office.Tools.Ribbon.IRibbonExtension[] { new SolverStudioRibbon() };
+            return new Microsoft.Office.Tools.Ribbon.IRibbonExtension[] { Globals.Ribbon = new SolverStudioRibbon() };
         }
     }
 }

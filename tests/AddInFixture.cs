@@ -14,6 +14,9 @@ namespace SolverStudio.Tests
         public static ThisAddIn Start(out Excel.Application application)
         {
             application = new Excel.Application();
+            // Excel has one active manager; one left by an earlier test's Excel is let go
+            if (WorkBookMgr.ActiveWorkBookMgr != null)
+                WorkBookMgr.ActiveWorkBookMgr.Workbook_WorkbookDeactivate();
             return (ThisAddIn)ExcelHost.Program.LoadAddIn(typeof(ThisAddIn).Assembly.Location, application);
         }
 

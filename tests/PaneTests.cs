@@ -43,7 +43,6 @@ namespace SolverStudio.Tests
         Excel.Workbook WorkbookWithModels(params string[] models)
         {
             Excel.Workbook workbook = _app.Workbooks.Add();
-            Toggle.Checked = false;
             Toggle.PerformClick();
             for (int i = 0; i < models.Length; i++)
             {
@@ -52,6 +51,36 @@ namespace SolverStudio.Tests
                 Editor.Text = models[i];
             }
             return workbook;
+        }
+
+        [Fact]
+        public void ShowModelAlwaysFlipsThePaneOfTheActiveWorkbook()
+        {
+            // Opened with its model pane shown
+            Excel.Workbook example = _app.Workbooks.Open(Path.Combine(_addIn.BasePath, "..", "Examples", "Example.xml"));
+            Assert.True(_addIn.ActiveTaskPane.Visible);
+            Toggle.PerformClick();
+            Assert.False(_addIn.ActiveTaskPane.Visible);
+
+            // Shown, then closed with its X
+            Toggle.PerformClick();
+            _addIn.ActiveTaskPane.Visible = false;
+            Toggle.PerformClick();
+            Assert.True(_addIn.ActiveTaskPane.Visible);
+
+            // A new workbook while the button is pressed
+            Excel.Workbook book = _app.Workbooks.Add();
+            Toggle.PerformClick();
+            Assert.True(_addIn.ActiveTaskPane.Visible);
+
+            // Switching between a workbook whose pane is hidden and one whose pane is shown
+            Toggle.PerformClick();
+            _app.ActivateWorkbook(example);
+            Toggle.PerformClick();
+            Assert.False(_addIn.ActiveTaskPane.Visible);
+            _app.ActivateWorkbook(book);
+            Toggle.PerformClick();
+            Assert.True(_addIn.ActiveTaskPane.Visible);
         }
 
         [Fact]

@@ -254,6 +254,12 @@ namespace ExcelHost
             _grid.Visible = wb != null;
             RefreshSheetTabs(wb);
             RefreshCells();
+            LayoutPanes();
+        }
+
+        /// <summary>Shows the ribbon buttons' states: enabled, and pressed for a toggle.</summary>
+        private void RefreshRibbon()
+        {
             foreach (ToolStripButton button in _ribbon.Items.OfType<ToolStripButton>())
             {
                 RibbonControl control = (RibbonControl)button.Tag;
@@ -261,7 +267,6 @@ namespace ExcelHost
                 if (control is RibbonToggleButton)
                     button.Checked = ((RibbonToggleButton)control).Checked;
             }
-            LayoutPanes();
         }
 
         /// <summary>One tab per sheet, remade only when the sheets or their names change; the active one is checked.</summary>
@@ -312,11 +317,12 @@ namespace ExcelHost
             cell.Value2 = _grid[e.ColumnIndex, e.RowIndex].Value as string;
         }
 
-        /// <summary>Docks at the right the visible panes of the active workbook's window (and those shown with every window).</summary>
+        /// <summary>Docks at the right the visible panes of the active workbook's window (and those shown with every window), with the ribbon's states.</summary>
         private void LayoutPanes()
         {
             if (_addIn == null)
                 return;
+            RefreshRibbon();
             Excel.Workbook wb = _application.ActiveWorkbook;
             object window = wb == null ? null : wb.Windows[1];
             foreach (CustomTaskPane pane in _addIn.CustomTaskPanes)

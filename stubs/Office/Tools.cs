@@ -93,6 +93,7 @@ namespace Microsoft.Office.Tools
             _hostApplication = application;
             CustomTaskPanes = new CustomTaskPaneCollection();
             Initialize();
+            GetRibbons();  // VSTO asks for the ribbons before Startup
             FinishInitialization();
         }
 
