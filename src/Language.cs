@@ -67,8 +67,7 @@ namespace SolverStudio
                 if (path != null)
                     searchPaths.Add(path);
             engine.SetSearchPaths(searchPaths);
-            foreach (string path in Globals.ThisAddIn.GetSolversPaths(false))
-                Environment.SetEnvironmentVariable("PATH", Globals.ThisAddIn.JoinPaths(Environment.GetEnvironmentVariable("PATH"), path));
+            Globals.ThisAddIn.AppendSolversPathsToPathEnvironmentVariable();
 
             EventRaisingStreamWriter writer = new EventRaisingStreamWriter(Stream.Null);
             writer.StringWritten += (sender, e) => pane.AppendToOutput(e.Value);

@@ -106,21 +106,6 @@ namespace SolverStudio.Tests
             }
         }
 
-        [Fact(Skip = "Mono 6.8's shell execute finds xdg-open but never runs it (Win32Exception), so the folder cannot be opened here")]
-        public void ExamplesOpensTheFolderThatHoldsTheAddInFolder()
-        {
-            ThisAddIn addIn = Start();
-            string dir = AddInFixture.TempDir();
-            Script(dir, "xdg-open", "echo \"$1\" > \"" + dir + "/opened\"");
-            string oldPath = Environment.GetEnvironmentVariable("PATH");
-            Environment.SetEnvironmentVariable("PATH", dir + Path.PathSeparator + oldPath);
-
-            Ribbon(addIn).BtnExamples.PerformClick();
-
-            Environment.SetEnvironmentVariable("PATH", oldPath);
-            Assert.Equal(Path.GetFullPath(Path.Combine(addIn.BasePath, "..")).TrimEnd('/'), WaitForFile(Path.Combine(dir, "opened")));
-        }
-
         [Fact]
         public void WorkingDirectoryIsMadeOnceReusedAndRemovedAtShutdown()
         {

@@ -107,28 +107,37 @@ namespace SolverStudio.Tests
         [Fact]
         public void EachSheetShowsItsOwnModelTextCaretAndFirstLineAndAChartGreysThePaneOut()
         {
-            Excel.Workbook workbook = WorkbookWithModels("a = 1\nb = 2\nc = 3\nd = 4", "x = 5");
-            Excel.Worksheet first = (Excel.Worksheet)workbook.Worksheets[1], second = (Excel.Worksheet)workbook.Worksheets[2];
-            StoredFile secondModel = _addIn.ActiveWorkBookMgr.ActiveStoredFile;
-            first.Activate();
-            StoredFile firstModel = _addIn.ActiveWorkBookMgr.ActiveStoredFile;
-            firstModel.EditorSelectionStart = 8;
-            firstModel.EditorSelectionEnd = 6;
-            firstModel.EditorFirstVisibleLine = 2;
+            string model = string.Join("\n", Enumerable.Range(0, 80).Select(i => "x" + i + " = " + i));
+            using (ExcelHost.HostForm window = new ExcelHost.HostForm(_app))
+            {
+                window.ShowAddIn(_addIn);
+                window.Show();
+                Excel.Workbook workbook = WorkbookWithModels(model, "x = 5");
+                Excel.Worksheet first = (Excel.Worksheet)workbook.Worksheets[1], second = (Excel.Worksheet)workbook.Worksheets[2];
+                StoredFile secondModel = _addIn.ActiveWorkBookMgr.ActiveStoredFile;
+                first.Activate();
+                StoredFile firstModel = _addIn.ActiveWorkBookMgr.ActiveStoredFile;
+                // The caret on line 61, the view scrolled back to the top
+                int line61 = model.IndexOf("x61");
+                firstModel.EditorSelectionStart = line61 + 2;
+                firstModel.EditorSelectionEnd = line61;
+                firstModel.EditorFirstVisibleLine = 0;
 
-            second.Activate();
-            Assert.Equal("x = 5", Editor.Text);
-            Assert.Equal(0, Editor.Lines.FirstVisibleIndex);
-            first.Activate();
-            Assert.Equal("a = 1\nb = 2\nc = 3\nd = 4", Editor.Text);
-            Assert.Equal(new[] { 8, 6, 2 }, new[] { Editor.Caret.Anchor, Editor.Caret.Position, Editor.Lines.FirstVisibleIndex });
-            Assert.Equal("x = 5", secondModel.FileText);
+                second.Activate();
+                Assert.Equal("x = 5", Editor.Text);
+                Assert.Equal(0, Editor.Lines.FirstVisibleIndex);
+                first.Activate();
+                Assert.Equal(model, Editor.Text);
+                int topLine = Editor.GetLineFromCharIndex(Editor.GetCharIndexFromPosition(new System.Drawing.Point(1, 1)));
+                Assert.Equal(new[] { line61 + 2, line61, 0, 0 }, new[] { Editor.Caret.Anchor, Editor.Caret.Position, Editor.Lines.FirstVisibleIndex, topLine });
+                Assert.Equal("x = 5", secondModel.FileText);
 
-            _addIn.ActiveWorkBookMgr.Workbook_SheetActivate(new Excel.Chart());
-            Assert.False(Editor.Enabled);
-            Assert.False(_addIn.ActiveTaskPaneControl.ToolStrip.Enabled);
-            second.Activate();
-            Assert.True(Editor.Enabled && _addIn.ActiveTaskPaneControl.ToolStrip.Enabled);
+                _addIn.ActiveWorkBookMgr.Workbook_SheetActivate(new Excel.Chart());
+                Assert.False(Editor.Enabled);
+                Assert.False(_addIn.ActiveTaskPaneControl.ToolStrip.Enabled);
+                second.Activate();
+                Assert.True(Editor.Enabled && _addIn.ActiveTaskPaneControl.ToolStrip.Enabled);
+            }
         }
 
         [Fact]
@@ -246,14 +255,27 @@ namespace SolverStudio.Tests
         }
 
         [Fact]
-        public void ShowTextFileShowsTheFileInTheViewerPane()
+        public void ShowTextFileFromARunningModelShowsTheFileInTheViewerPane()
         {
-            WorkbookWithModels();
             string path = Path.Combine(AddInFixture.TempDir(), "listing.txt");
-            File.WriteAllText(path, "solver listing");
-            _addIn.ShowTextFile(path);
-            Assert.True(_addIn.ActiveViewerTaskPane.Visible);
-            Assert.Equal("solver listing", _addIn.ActiveViewerTaskPaneControl.Controls[0].Text);
+            File.WriteAllText(path, "solver listing\r\nline two");
+            using (ExcelHost.HostForm window = new ExcelHost.HostForm(_app))
+            {
+                // As at the start: the panes are made before the window is shown
+                window.ShowAddIn(_addIn);
+                WorkbookWithModels("from System import Type\nfrom System.Reflection import BindingFlags\n" +
+                    "addIn = Type.GetType('SolverStudio.Globals, SolverStudio').GetProperty('ThisAddIn', BindingFlags.NonPublic | BindingFlags.Static).GetValue(None)\n" +
+                    "addIn.ShowTextFile(r'" + path + "')");
+                window.Show();
+                _ribbon.BtnSolve.PerformClick();
+
+                TextBox text = (TextBox)_addIn.ActiveViewerTaskPaneControl.Controls[0];
+                Assert.True(text.Visible);
+                // Made on the window's thread, where it is painted
+                Assert.False(text.InvokeRequired);
+                Assert.Equal("solver listing\r\nline two", text.Text);
+                Assert.True(text.ReadOnly);
+            }
         }
     }
 }

@@ -81,9 +81,16 @@ namespace SolverStudio.Tests
         [Fact]
         public void SolveRunsThePythonModelAgainstTheDataItemsAndWritesBackWhatItAssigned()
         {
-            Solve("print(cost, items, demand['b'], flow[2, 'x'])\ncost = 7\ndemand['b'] = 25\nflow[1, 'y'] = 99\n");
+            // The Solvers folder beside the add-in goes on PATH for the run
+            string path = System.Environment.GetEnvironmentVariable("PATH");
+            System.Environment.SetEnvironmentVariable("PATH", "/usr/bin:/bin");
+            Solve("print(cost, items, demand['b'], flow[2, 'x'])\ncost = 7\ndemand['b'] = 25\nflow[1, 'y'] = 99\n" +
+                "from System.Diagnostics import Process, ProcessStartInfo\n" +
+                "print(Process.Start(ProcessStartInfo('glpsol.exe', '--version', UseShellExecute=False, RedirectStandardOutput=True)).StandardOutput.ReadLine())\n");
+            System.Environment.SetEnvironmentVariable("PATH", path);
 
             Assert.Contains("5.0 [1.0, 2.0, 3.0] 20.0 21.0", Output);
+            Assert.Contains("GLPSOL--GLPK LP/MIP Solver", Output);
             Assert.Equal(7.0, Get("A1"));
             Assert.Equal(25.0, Get("E2"));
             Assert.Equal(99.0, Get("I2"));

@@ -108,8 +108,15 @@ namespace ExcelHost
                         _ribbon.Items.Add(new ToolStripSeparator());
                     }
                 }
-            // Hooked after the add-in's own handlers, so the window shows what they did.
-            addIn.CustomTaskPanes.Changed += (s, e) => LayoutPanes();
+            // Hooked after the add-in's own handlers, so the window shows what they did. Excel lays
+            // out its panes on its own thread, whichever thread shows or hides one.
+            addIn.CustomTaskPanes.Changed += (s, e) =>
+            {
+                if (InvokeRequired)
+                    Invoke((MethodInvoker)LayoutPanes);
+                else
+                    LayoutPanes();
+            };
             _application.WorkbookActivate += wb => RefreshAll();
             _application.WorkbookDeactivate += wb => RefreshAll();
             _application.SheetActivate += sh => RefreshAll();

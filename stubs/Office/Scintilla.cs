@@ -5,6 +5,7 @@
 // from changes made in code. A view that must show the caret scrolls to it.
 using System;
 using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 
 namespace ScintillaNET
@@ -65,7 +66,9 @@ namespace ScintillaNET
         }
 
         /// <summary>
-        /// Setting it scrolls the editor (when shown) so the line is at the top.
+        /// Setting it scrolls the editor (when shown) so the line is at the top, and leaves the
+        /// selection as it was. Mono's Select scrolls the caret into view, so the view is put
+        /// back through Mono's own vertical scroll bar (a private field of TextBoxBase).
         /// </summary>
         public int FirstVisibleIndex
         {
@@ -77,13 +80,16 @@ namespace ScintillaNET
                 if (!_editor.IsHandleCreated || first < 0)
                     return;
                 int start = _editor.SelectionStart, length = _editor.SelectedText.Length;
+                ScrollBar scrollBar = (ScrollBar)typeof(TextBoxBase).GetField("vscroll", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_editor);
                 _editor.FromCode(() =>
                 {
                     _editor.Select(_editor.TextLength, 0);
                     _editor.ScrollToCaret();
                     _editor.Select(first, 0);
                     _editor.ScrollToCaret();
+                    int top = scrollBar.Value;
                     _editor.Select(start, length);
+                    scrollBar.Value = top;
                 });
             }
         }
