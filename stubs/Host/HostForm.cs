@@ -145,6 +145,14 @@ namespace ExcelHost
             _timer.Stop();
         }
 
+        /// <summary>The window's timer goes with it, so a disposed window refreshes nothing.</summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                _timer.Dispose();
+            base.Dispose(disposing);
+        }
+
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
             base.OnFormClosed(e);
