@@ -33,7 +33,8 @@ namespace SolverStudio {
         }
 
         public override void Write(bool value) {
-            base.Write(value);
+            // The base bool write hands on to Write(string) above, which would raise the event too.
+            base.Write(value.ToString());
             LaunchEvent(value.ToString());
         }
 

@@ -65,7 +65,7 @@ namespace SolverStudio
                 if (DataItems[name] is IronPython.Runtime.PythonList)
                 {
                     pList = (IronPython.Runtime.PythonList)DataItems[name];
-                    if (pList != null)
+                    if (pList != null && pList.Count != 0)
                     {
                         /* GDX files throw an error when attempting to write a set with zero elements */
                         if (pList[0] is IronPython.Runtime.PythonTuple)
@@ -133,8 +133,8 @@ namespace SolverStudio
                         /* GDX files throw an error when attempting to write a set with zero elements */
                         if (gdx.gdxFindSymbol(name, ref symIndex) == 0)
                         {
-                            // A null list still gets a one-dimensional set header with no records,
-                            // so the symbol exists in the file.
+                            // A null or empty list still gets a one-dimensional set header with no
+                            // records, so the symbol exists in the file.
                             if (gdx.gdxDataWriteStrStart(name, description, 1, 0, 0) == 0)
                             {
                                 ThrowGDXWriteError("set", name);
@@ -152,9 +152,9 @@ namespace SolverStudio
                             ThrowGDXWriteError("set", name);
                         }
                     }
-                    // This branch treats any non-list item as a single string element. The cast
-                    // assumes the item is a string or null.
-                    string[] pySet = new string[] { (string)DataItems[name] };
+                    // This branch treats any non-list item (a string, a number or null) as a single
+                    // element.
+                    string[] pySet = new string[] { Convert.ToString(DataItems[name]) };
                     if (DataItems[name] != null)
                     {
                         gdx.gdxDataWriteStr(pySet, Vals);
@@ -169,12 +169,13 @@ namespace SolverStudio
             }
             catch
             {
-                // Any failure above still closes the symbol so the file stays usable. The original
-                // exception is discarded and an error is raised only if closing also fails.
+                // Any failure above still closes the symbol so the file stays usable, then is
+                // raised again (or the closing error, if closing also fails).
                 if (gdx.gdxDataWriteDone() == 0)
                 {
                     ThrowGDXWriteError("set", name);
                 }
+                throw;
             }
         }
 
@@ -213,7 +214,7 @@ namespace SolverStudio
                         {
                             string[] pySet = new string[20];
                             // Each value is converted to double, so a value that cannot be
-                            // converted aborts the rest of the parameter through the catch below.
+                            // converted aborts the parameter with the error, through the catch below.
                             double[] Vals = new double[1] { Convert.ToDouble(kvp.Value) };
                             if (kvp.Key is IronPython.Runtime.PythonTuple)
                             {
@@ -294,6 +295,7 @@ namespace SolverStudio
                 {
                     ThrowGDXWriteError("parameter", name);
                 }
+                throw;
             }
         }
 
@@ -491,12 +493,13 @@ namespace SolverStudio
             }
             catch
             {
-                // Closes the read even after an error so the next symbol can be opened. The
-                // original exception is discarded.
+                // Closes the read even after an error so the next symbol can be opened, then
+                // raises the error again.
                 if (gdx.gdxDataReadDone() == 0)
                 {
                     ThrowGDXReadError(name);
                 }
+                throw;
             }
 
             return 0;
@@ -923,14 +926,17 @@ namespace SolverStudio
             m = System.Text.RegularExpressions.Regex.Match(filepath, regex, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             addstr = Convert.ToString(m.Groups[1]);
 
+            // Characters a sheet name cannot hold, or start with, become "_".
+            addstr = Regex.Replace(addstr, @"[:\\/?*\[\]]|^'", "_");
+
             // Sheet names have a maximum length of 31, leave room for a " (n)" suffix.
             if (addstr.Length > 25) {
                 addstr = addstr.Substring(0, 25);
             }
             sheetname = addstr;
             
-            // Excel refuses names that are taken or invalid, so " (1)", " (2)" and so on are tried
-            // until one is accepted. A name Excel always rejects would keep this loop running.
+            // Excel refuses names that are taken, so " (1)", " (2)" and so on are tried until one
+            // is accepted.
             while (true)
             {
                 try

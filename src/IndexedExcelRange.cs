@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -26,10 +27,11 @@ namespace SolverStudio
 
             _dataRange = (Excel.Range)workSheet.get_Range(DefinedName);
             // The index ranges are found by the names "<DefinedName>.index" and
-            // "<DefinedName>.index2"; the second is passed on but never read when the map is
-            // built.
+            // "<DefinedName>.index2"; the second may be missing, and is passed on but never read
+            // when the map is built.
             Excel.Range indexRange = (Excel.Range)workSheet.get_Range(DefinedName + ".index");
-            Excel.Range indexRange2 = (Excel.Range)workSheet.get_Range(DefinedName + ".index2");
+            Excel.Range indexRange2 = null;
+            try { indexRange2 = (Excel.Range)workSheet.get_Range(DefinedName + ".index2"); } catch (COMException) { }
             CreateInternalDict(indexRange, indexRange2);
         }
 
@@ -50,9 +52,9 @@ namespace SolverStudio
             {
                 for(int ii = 1; ii <= indexRange.Columns.Count; ii++)
                 {
-                    // Labels that are not strings become null keys, which the dictionary rejects.
+                    // Labels are keyed by their text (a number 2 by "2", a blank cell by "").
                     // A repeated label keeps only its last cell.
-                    string indexVal = indexRange.Cells[1,ii].Value2 as string;
+                    string indexVal = Convert.ToString(indexRange.Cells[1,ii].Value2);
                     Excel.Range dataRowRange = _dataRange.Cells[1, ii];
                     _dictIndexToRange[indexVal] = dataRowRange;
                 }
@@ -60,7 +62,7 @@ namespace SolverStudio
             }
             for (int ii = 1; ii <= indexRange.Rows.Count; ii++)
             {
-                string indexVal = indexRange.Cells[ii, 1].Value2 as string;
+                string indexVal = Convert.ToString(indexRange.Cells[ii, 1].Value2);
                 Excel.Range dataRowRange = _dataRange.Cells[ii, 1];
                 _dictIndexToRange[indexVal] = dataRowRange;
             }

@@ -20,7 +20,7 @@ namespace SolverStudio
         //  - Get CachedRange from _cachedRanges.
         //    - if Found, return
         //  - Get CachedRange from _weakRefs.
-        //    - if Found, return
+        //    - if Found, if holdreference add to _cachedRange, return
         //  - Create new CachedRange and reader data from sheet
         //    - add to weakref table
         //    - if holdreference add to _cachedRange
@@ -39,7 +39,11 @@ namespace SolverStudio
             {
                 cachedRange = weakRef.Target as CachedRange;
                 if (cachedRange != null)
+                {
+                    if (holdInCache)
+                        _cachedRanges[key] = cachedRange;
                     return cachedRange;
+                }
             }
             cachedRange = new CachedRange(range, initialiseData);
             // hold the cached range in the cache to stop it disappearing

@@ -16,7 +16,7 @@ namespace SolverStudio.Tests
         Excel.Workbook _workbook;
         Excel.Worksheet _sheet;
         SolverStudioRibbon _ribbon;
-        string _path = Path.Combine(AddInFixture.TempDir(), "trip.gdx");
+        string _path = Path.Combine(AddInFixture.TempDir(), "trip[1].gdx");
 
         public GdxTests()
         {
@@ -85,18 +85,38 @@ namespace SolverStudio.Tests
         public void ImportGdxAddsASheetNamedAfterTheFileWhoseNamesMakeTheSymbolsDataItemsAgain()
         {
             Solve(WriteModel("'cities', 'arcs'", "'demand', 'cost', 'total'"));
-            _sheet.Name = "trip";
+            _sheet.Name = "trip_1_";
 
             GamsSupport.OpenGDX(_path);
             GamsSupport.ImportGDX(0, _path, false, false);
             GamsSupport.CloseGDX(0);
 
             Excel.Worksheet imported = (Excel.Worksheet)_workbook.ActiveSheet;
-            Assert.Equal("trip (1)", imported.Name);
+            Assert.Equal("trip_1_ (1)", imported.Name);
             Assert.Equal(new object[] { "cities", "a", "b", "c", null, "arcs", "a" }, Cells(imported, "A1:A7"));
             Assert.Contains("## Added : 2 sets to the Data Items Editor.\r\n## Added : 3 parameters", Output);
             Solve("print(cities, arcs, demand['b'], cost['b', 'c'], total)");
             Assert.Contains("['a', 'b', 'c'] [('a', 'b'), ('b', 'c')] 20.0 2.5 7.0", Output);
+        }
+
+        [Fact]
+        public void SetsOfOneNumberOrOfNoItemsAreWrittenAndWritesOrReadsThatFailAreReported()
+        {
+            _sheet.get_Range("B3").Value2 = "n/a";
+            Solve("from SolverStudio import GamsSupport\n" +
+                "def attempt(method, name, *args):\n    try:\n        method(0, name, *args)\n    except Exception as e:\n        print('refused', name, e)\n" +
+                "DataItems.Lists['none'] = []\nDataItems.Lists['mixed'] = [('a', 'b'), 'c']\nGamsSupport.OpenGDX(r'" + _path + "', False)\n" +
+                "for s in ('total', 'none', 'mixed'):\n    attempt(GamsSupport.WriteSet, s, DataItems)\n" +
+                "attempt(GamsSupport.WriteParam, 'demand', DataItems)\nGamsSupport.CloseGDX(0)\n" +
+                "GamsSupport.OpenGDX(r'" + _path + "')\nattempt(GamsSupport.ReadGDXSymbol, 'total', 1, DataItems)\nGamsSupport.CloseGDX(0)\n");
+
+            Assert.Contains("refused mixed", Output);
+            Assert.Contains("refused demand", Output);
+            Assert.Contains("refused total SolverStudio Error: There is no matching marginal value", Output);
+            GamsSupport.OpenGDX(_path);
+            GamsSupport.ImportGDX(0, _path, false, false);
+            GamsSupport.CloseGDX(0);
+            Assert.Equal(new object[] { "total", "7", null, "none", null }, Cells((Excel.Worksheet)_workbook.ActiveSheet, "A1:A5"));
         }
 
         [Fact]

@@ -225,6 +225,23 @@ namespace SolverStudio.Tests
             Assert.Equal(4.0, range[2, 1]);
             Assert.Equal(6.0, range["c"]);
             Assert.Equal(new[] { "a", "b", "c" }, range.Cast<string>());
+            // Labels that are numbers, and no second index
+            Name("flow.index", "=Sheet1!$G$2:$G$3");
+            Assert.Equal(21.0, new IndexedExcelRange(_sheet, "flow")["2"]);
+        }
+
+        [Fact]
+        public void ARangeAskedToBeHeldAfterAnUnheldRequestIsWrittenBack()
+        {
+            RangeMgr.InitManager();
+            Excel.Range range = _sheet.get_Range("A1");
+            CachedRange unheld = RangeMgr.GetCachedRange(range, false);
+
+            RangeMgr.GetCachedRange(range, true)[1, 1] = 6.0;
+            RangeMgr.WriteBackAll();
+
+            Assert.Equal(6.0, Get("A1"));
+            System.GC.KeepAlive(unheld);
         }
     }
 }
