@@ -85,14 +85,16 @@ namespace SolverStudio.Tests
         public void ImportGdxAddsASheetNamedAfterTheFileWhoseNamesMakeTheSymbolsDataItemsAgain()
         {
             Solve(WriteModel("'cities', 'arcs'", "'demand', 'cost', 'total'"));
-            _sheet.Name = "trip_1_";
+            _sheet.Name = "trip's_1_";
+            string path = Path.Combine(AddInFixture.TempDir(), "trip's[1].gdx");
+            File.Copy(_path, path, true);
 
-            GamsSupport.OpenGDX(_path);
-            GamsSupport.ImportGDX(0, _path, false, false);
+            GamsSupport.OpenGDX(path);
+            GamsSupport.ImportGDX(0, path, false, false);
             GamsSupport.CloseGDX(0);
 
             Excel.Worksheet imported = (Excel.Worksheet)_workbook.ActiveSheet;
-            Assert.Equal("trip_1_ (1)", imported.Name);
+            Assert.Equal("trip's_1_ (1)", imported.Name);
             Assert.Equal(new object[] { "cities", "a", "b", "c", null, "arcs", "a" }, Cells(imported, "A1:A7"));
             Assert.Contains("## Added : 2 sets to the Data Items Editor.\r\n## Added : 3 parameters", Output);
             Solve("print(cities, arcs, demand['b'], cost['b', 'c'], total)");

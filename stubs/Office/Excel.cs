@@ -765,6 +765,9 @@ namespace Microsoft.Office.Interop.Excel
             else
                 throw Events.Error("A name needs RefersTo or RefersToR1C1.");
             if (!refersTo.StartsWith("=")) refersTo = "=" + refersTo;
+            // A quoted sheet name doubles each apostrophe inside it, as Excel requires.
+            if (refersTo.StartsWith("='") && !Regex.IsMatch(refersTo, @"^='([^']|'')+'!"))
+                throw Events.Error("There's a problem with this formula.");
             Name existing = Find(name);
             if (existing != null) _all.Remove(existing);
             Name n = new Name(_workbook, _sheet, name, refersTo, !(Visible is bool) || (bool)Visible);
