@@ -423,8 +423,10 @@ namespace Microsoft.Office.Interop.Excel
                 Worksheet other = _workbook.Worksheets.Find(value);
                 if (other != null && other != this)
                     throw Events.Error("That name is already taken. Try a different one.");
+                // A reference may quote the sheet's name even where it needs no quotes.
                 foreach (Name n in _workbook.Names)
-                    n.RefersTo = n.RefersTo.Replace("=" + Reference.QuoteSheet(_name) + "!", "=" + Reference.QuoteSheet(value) + "!");
+                    foreach (string old in new[] { Reference.QuoteSheet(_name), "'" + _name.Replace("'", "''") + "'" })
+                        n.RefersTo = n.RefersTo.Replace("=" + old + "!", "=" + Reference.QuoteSheet(value) + "!");
                 _name = value;
                 _workbook.Saved = false;
             }
