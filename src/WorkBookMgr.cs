@@ -41,7 +41,7 @@ namespace SolverStudio
         // The add-in that owns the task pane
         ThisAddIn _thisAddIn;
 
-        bool _IsConnectedToTaskPane;
+        bool _isConnectedToTaskPane;
         bool _ignoreTextChangedEvents;
         bool _dirty;
         static WorkBookMgr _activeWorkBookMgr;
@@ -163,7 +163,6 @@ namespace SolverStudio
                 }
                 catch (COMException)
                 {
-                    string tmp = _workbookNameAtCreation + "->[closed]";
                     return null;
                 }
             }
@@ -219,8 +218,8 @@ namespace SolverStudio
         //Update the control to show the text and language of the current worksheet
         public void RefreshTaskPaneView()
         {
-            //Save the state of the ingnoreEGTextEvents flag
-            bool ignoreEGTextEventsPreviously = _ignoreTextChangedEvents;
+            //Save the state of the _ignoreTextChangedEvents flag
+            bool ignoreTextChangedEventsPreviously = _ignoreTextChangedEvents;
             // Assigning Text below raises TextChanged. Without this flag, the load would be copied
             // back into _currentStoredFile and mark the workbook dirty.
             _ignoreTextChangedEvents = true;
@@ -257,20 +256,19 @@ namespace SolverStudio
             }
 
 
-            //Restore previous state of IgnoreEGTextEvents
-            _ignoreTextChangedEvents = ignoreEGTextEventsPreviously;
+            //Restore previous state of _ignoreTextChangedEvents
+            _ignoreTextChangedEvents = ignoreTextChangedEventsPreviously;
         }
 
         public void ConnectToTaskPane()
         {
             // Can come in multiple times, especially when a worksheet is connected to simultaneously by multiple instances, so exit if so
-            if (_IsConnectedToTaskPane)
+            if (_isConnectedToTaskPane)
                 return;
 
             // If another workbook is already connected to the task pane, disconnect it
             if (TaskPaneMgr.OwningWorkBookMgr != null)
             {
-                string tmp = MgrDescription + ".ConnectToTaskPane: Warning: Another WorkBookMgr (HashCode=" + TaskPaneMgr.OwningWorkBookMgr.GetHashCode().ToString() + ") is still connected to the TaskPane.";
                 // The pane is disconnected through _activeWorkBookMgr, not through
                 // OwningWorkBookMgr.
                 _activeWorkBookMgr.DisconnectFromTaskPane();
@@ -282,26 +280,6 @@ namespace SolverStudio
             // Connect the workbook to the task pane
             RefreshTaskPaneView();
 
-            // Look up the handlers currently subscribed to the task pane's RunModelClicked event
-            TaskPaneUserControl control = TaskPaneMgr.TaskPaneControl;
-            Type controlType = control.GetType();
-
-            // First, get the field info of the event we are interested in...
-            FieldInfo runModelClicked = controlType.GetField("RunModelClicked", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetField);
-            // ... then actually get the value of this field...
-            System.EventHandler del = (System.EventHandler) runModelClicked.GetValue(control);
-
-            // ... then find the delegates (if any) that are subscribed to the event
-            if (del != null)
-            {
-                var invocationList = del.GetInvocationList();
-                foreach (var singleDel in invocationList)
-                    if (singleDel.Target is WorkBookMgr)
-                    {
-                        WorkBookMgr wb = singleDel.Target as WorkBookMgr;
-                    }
-            }
-
             // Now start to listen for events
             TaskPaneMgr.TaskPaneControl.EditorTextBox.TextChanged += TaskPaneTextChanged;
             TaskPaneMgr.TaskPaneControl.EditorTextBox.Scroll += TaskPaneEditorScrolled;
@@ -310,13 +288,13 @@ namespace SolverStudio
             TaskPaneMgr.TaskPaneControl.LanguageChanged += TaskPaneLanguageChanged;
             TaskPaneMgr.TaskPaneControl.RunModelClicked += RunModel;
             TaskPaneMgr.TaskPane.VisibleChanged += TaskPaneVisibleChanged;
-            _IsConnectedToTaskPane = true;
+            _isConnectedToTaskPane = true;
         }
 
         private void DisconnectFromTaskPane()
         {
             // May come in multiple times, especially when a worksheet or chart is deselected, so exit if so
-            if (!_IsConnectedToTaskPane)
+            if (!_isConnectedToTaskPane)
                 return;
 
             // Stop listening for events
@@ -334,11 +312,11 @@ namespace SolverStudio
             // Clear out the view of all data.
             RefreshTaskPaneView();
 
-            // Mark the active EG as null.
+            // Mark the pane as owned by no manager.
             TaskPaneMgr.OwningWorkBookMgr = null;
 
             // Needed to ensure this disconnection can be reversed later
-            _IsConnectedToTaskPane = false;
+            _isConnectedToTaskPane = false;
         }
 
         /// <summary>
@@ -553,7 +531,7 @@ namespace SolverStudio
             if (sheet != null)
             {
                 Trace.WriteLine(MgrDescription + ".SheetActivate: Connecting to worksheet " + sheet.Name);
-                _currentStoredFile = _storedFiles.Get((Excel.Worksheet)sheet);  //a cast is needed to avoid passing an Excel.Chart into a method that takes an Excel.Worksheet
+                _currentStoredFile = _storedFiles.Get(sheet);
             }
             else
             {
@@ -563,13 +541,13 @@ namespace SolverStudio
 
             //When this occurs in response to selecting a new sheet, we dont want the TextChanged event to occur,
             //as the forced Togle of the Visible event on the task pane causes the state to be lost (since no worksheet is selected for updates at this point)
-            bool ignoreEGTextEventsPreviously = _ignoreTextChangedEvents;
+            bool ignoreTextChangedEventsPreviously = _ignoreTextChangedEvents;
             _ignoreTextChangedEvents = true;
 
             this.RefreshTaskPaneView();
 
             //Restore previous state
-            _ignoreTextChangedEvents = ignoreEGTextEventsPreviously;
+            _ignoreTextChangedEvents = ignoreTextChangedEventsPreviously;
         }
 
         //Write the custom XML part to the file. Ensures the desired XML namespace is used.
