@@ -83,7 +83,7 @@ namespace SolverStudio
         /// <summary>
         /// IsRunningOnMainThread compares this against Thread.CurrentThread.Name.
         /// </summary>
-        private string mainThreadName;
+        private string _mainThreadName;
         /// <summary>
         /// Namespace string for the add-in's XML data.
         /// </summary>
@@ -235,7 +235,7 @@ namespace SolverStudio
         {
             if (Thread.CurrentThread.Name == null)
                 Thread.CurrentThread.Name = "SolverStudio Main Thread";
-            mainThreadName = Thread.CurrentThread.Name;
+            _mainThreadName = Thread.CurrentThread.Name;
 
             _excelVersion = (int)double.Parse(Application.Version, System.Globalization.CultureInfo.InvariantCulture);
             _taskPaneIsShared = _excelVersion < 15;
@@ -627,11 +627,11 @@ namespace SolverStudio
         }
 
         /// <summary>
-        /// Thread identity is judged solely by name equality with the stored mainThreadName.
+        /// Thread identity is judged solely by name equality with the stored _mainThreadName.
         /// </summary>
         public bool IsRunningOnMainThread()
         {
-            return (System.Threading.Thread.CurrentThread.Name == mainThreadName);
+            return (System.Threading.Thread.CurrentThread.Name == _mainThreadName);
         }
 
         /// <summary>
@@ -785,7 +785,7 @@ end
             get
             {
                 Uri uri = new Uri(Assembly.GetExecutingAssembly().CodeBase);
-                return Path.GetFullPath(uri.LocalPath.ToString());
+                return Path.GetFullPath(uri.LocalPath);
             }
         }
         /// <summary>
@@ -796,7 +796,7 @@ end
             get
             {
                 Uri uri = new Uri(Assembly.GetExecutingAssembly().CodeBase);
-                return Path.GetDirectoryName(uri.LocalPath.ToString());
+                return Path.GetDirectoryName(uri.LocalPath);
             }
         }
 
@@ -1432,8 +1432,8 @@ end
         }
         public string GetCMPLPath(bool mustExist = true)
         {
-            string glpPath = this.ExeFinders.CMPLExeFinder.FindExe(mustExist);
-            return glpPath;
+            string cmplPath = this.ExeFinders.CMPLExeFinder.FindExe(mustExist);
+            return cmplPath;
         }
 
         /// <summary>
@@ -1547,17 +1547,17 @@ end
             string[] paths;
             try
             {            
-                foreach (string programFilesPath1 in pathNames) // Because it can be one of two directories 
+                foreach (string rootPath in pathNames) // Because it can be one of two directories 
                 {
                     try
                     {
-                        pathChecked += (pathChecked != "" ? ", " : "") + programFilesPath1;
+                        pathChecked += (pathChecked != "" ? ", " : "") + rootPath;
                         // subDirectory is a search pattern, so wildcards select several product
                         // folders. With AllDirectories the scan descends, and any access error
                         // abandons that whole root.
-                        foreach (string cplexPath in Directory.GetDirectories(programFilesPath1, subDirectory, directorySearchOption))
+                        foreach (string subDirectoryPath in Directory.GetDirectories(rootPath, subDirectory, directorySearchOption))
                         {
-                            paths = Directory.GetFiles(cplexPath, exeName, fileSearchOption);
+                            paths = Directory.GetFiles(subDirectoryPath, exeName, fileSearchOption);
                             foreach (string path in paths)
                             {
                                 // File patterns can match more names than the exact one (e.g.
@@ -1581,24 +1581,24 @@ end
 
         public string GetCPythonPath(bool mustExist = true)
         {
-            string glpPath = this.ExeFinders.CPythonExeFinder.FindExe(mustExist);
-            return glpPath;
+            string cpythonPath = this.ExeFinders.CPythonExeFinder.FindExe(mustExist);
+            return cpythonPath;
         }
         public string GetGurobiPath(bool mustExist = true)
         {
-            string glpPath = this.ExeFinders.GurobiExeFinder.FindExe(mustExist);
-            return glpPath;
+            string gurobiPath = this.ExeFinders.GurobiExeFinder.FindExe(mustExist);
+            return gurobiPath;
         }
 
         public string GetGAMSPath(bool mustExist = true)
         {
-            string glpPath = this.ExeFinders.GAMSExeFinder.FindExe(mustExist);
-            return glpPath;
+            string gamsPath = this.ExeFinders.GAMSExeFinder.FindExe(mustExist);
+            return gamsPath;
         }
         public string GetGAMSIDEPath(bool mustExist = true)
         {
-            string glpPath = this.ExeFinders.GAMSIDEExeFinder.FindExe(mustExist);
-            return glpPath;
+            string gamsIDEPath = this.ExeFinders.GAMSIDEExeFinder.FindExe(mustExist);
+            return gamsIDEPath;
         }
 
         /// <summary>
@@ -1700,8 +1700,8 @@ end
 
         public string GetJuliaPath(bool mustExist = true)
         {
-            string glpPath = this.ExeFinders.JuliaExeFinder.FindExe(mustExist);
-            return glpPath;
+            string juliaPath = this.ExeFinders.JuliaExeFinder.FindExe(mustExist);
+            return juliaPath;
         }
 
 
