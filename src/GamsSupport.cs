@@ -378,10 +378,10 @@ namespace SolverStudio
             double[] vals = new double[5];
             int fdim = 0;
             int symDim = 0;
-            int symSys = 0;
-            int symFil = 0;
+            int symCount = 0;
+            int uelCount = 0;
 
-            int symNumRec = 0;
+            int symType = 0;
 
             int curSymIdx = 0;
 
@@ -399,18 +399,18 @@ namespace SolverStudio
                 // Reset the special values
                 gdx.gdxResetSpecialValues();
 
-                gdx.gdxSystemInfo(ref symSys, ref symFil);
+                gdx.gdxSystemInfo(ref symCount, ref uelCount);
 
                 // Find the symbol to be read
-                for (int k = 1; k <= symSys; k++)
+                for (int k = 1; k <= symCount; k++)
                 {
-                    string vsNAME = string.Empty;
+                    string symName = string.Empty;
 
-                    // The last argument receives the record count. It is never used here.
-                    gdx.gdxSymbolInfo(k, ref vsNAME, ref symDim, ref symNumRec);
+                    // The last argument receives the symbol's type. It is never used here.
+                    gdx.gdxSymbolInfo(k, ref symName, ref symDim, ref symType);
 
 
-                    if (vsNAME == name)
+                    if (symName == name)
                     {
                         // Open the symbol
                         if (gdx.gdxDataReadStrStart(k, ref curSymIdx) == 0)
@@ -452,7 +452,7 @@ namespace SolverStudio
                                     }
                                     else
                                     {
-                                        double tmp;
+                                        double number;
                                         // Add compound records to the python dictionary
                                         var keyList = new IronPython.Runtime.PythonList();
                                         // Keys that parse as doubles go into the tuple as numbers,
@@ -460,8 +460,8 @@ namespace SolverStudio
                                         foreach (string s in keys.TakeWhile(s => s != null))
                                         {
                                             // Stick it in as a number / whole number if it is one
-                                            if (double.TryParse(s, out tmp))
-                                                keyList.Add(tmp);
+                                            if (double.TryParse(s, out number))
+                                                keyList.Add(number);
                                             else
                                                 keyList.Add(s);
                                         }
@@ -510,8 +510,8 @@ namespace SolverStudio
         public static void BuildArray(int PGX, ref Dictionary<string, Array> MyDict, ref Dictionary<string, int[]> SizeDict, bool varOnly)
         {
             // Variables we need to get the data
-            int symSys = 0;
-            int symFil = 0;
+            int symCount = 0;
+            int uelCount = 0;
 
             int nr = 0;
             // Must be initialised because it is passed by ref.
@@ -519,7 +519,7 @@ namespace SolverStudio
             int sDim = 0;
             // This receives the symbol's type: 0 for a set, 1 for a parameter, 2 for a variable, 3
             // for an equation.
-            int sVer = 0; // Symbol version
+            int sType = 0; // Symbol type
 
             string[] keys = new string[20];
             double[] vals = new double[5];
@@ -535,7 +535,7 @@ namespace SolverStudio
 
             object[] vs = { 0, -1e+100, 1e+100, "NA", "Undef" };
             
-            gdx.gdxSystemInfo(ref symSys, ref symFil);
+            gdx.gdxSystemInfo(ref symCount, ref uelCount);
 
             /* We should clear all special values to ensure that we are not carried
              * away from previous values we have mapped to
@@ -544,13 +544,13 @@ namespace SolverStudio
 
             Globals.ThisAddIn.ActiveTaskPaneControl.AppendToOutput("## Beginning GDX read.");
 
-            for (int i = 1; i <= symSys; i++)
+            for (int i = 1; i <= symCount; i++)
             {
                 try
                 {
                     // Each symbol is read in its own try, so one failure is logged and the loop
                     // moves on to the next symbol.
-                    gdx.gdxSymbolInfo(i, ref sName, ref sDim, ref sVer);
+                    gdx.gdxSymbolInfo(i, ref sName, ref sDim, ref sType);
                     // This returns the record count in nr, which sizes the arrays below.
                     gdx.gdxDataReadStrStart(i, ref nr);
 
@@ -560,7 +560,7 @@ namespace SolverStudio
                     if (nr > 1048000)
                     {
                         Globals.ThisAddIn.ActiveTaskPaneControl.AppendToOutput("\r\n\r\n## ERROR: The symbol " + sName + " has " + nr + " elements. SolverStudio cannot import items with more than 1048000 elements. If you wish to view this item, download a version of GAMS and open the GDX file in GAMSIDE.\r\n");
-                        switch (sVer)
+                        switch (sType)
                         {
                             case 0: nSet++; break;
                             case 1: nPar++; break;
@@ -575,7 +575,7 @@ namespace SolverStudio
                     }
 
                     // add the size of the item to the dictionary of symbols
-                    int[] size = new int[] { sDim, nr, sVer };
+                    int[] size = new int[] { sDim, nr, sType };
                     /* Build up the dictionary of sizes for the data to be imported */
                     SizeDict.Add(sName, size);
 
@@ -583,7 +583,7 @@ namespace SolverStudio
                     Array.Clear(keys, 0, 20);
                     Array.Clear(vals, 0, 5);
 
-                    if (sVer == 0 && !varOnly)
+                    if (sType == 0 && !varOnly)
                     {
                         // One row per record and one column per index position. A set has no value
                         // column.
@@ -607,7 +607,7 @@ namespace SolverStudio
                         MyDict.Add(sName, temp);
                         nSet++;
                     }
-                    else if (sVer == 1 && !varOnly)
+                    else if (sType == 1 && !varOnly)
                     {
                         // The extra last column holds the parameter value, with special values
                         // replaced through vs.
@@ -638,7 +638,7 @@ namespace SolverStudio
                         MyDict.Add(sName, temp);
                         nPar++;
                     }
-                    else if (sVer == 2 || sVer == 3 & !varOnly)
+                    else if (sType == 2 || sType == 3 & !varOnly)
                     {
                         // Records are split into blocks of at most 500000 rows. For example,
                         // 1,200,000 records give three blocks of 500000, 500000 and 200000 rows.
@@ -696,7 +696,7 @@ namespace SolverStudio
                         }
 
                         MyDict.Add(sName, temp);
-                        if (sVer == 2) nVar++; else nEqu++;
+                        if (sType == 2) nVar++; else nEqu++;
                     }
                 }
                 catch
@@ -729,13 +729,13 @@ namespace SolverStudio
             Range theCell = null;
             string sName = string.Empty;
             int dim, numRows;
-            int sVer = 0;
+            int sType = 0;
             // nextCol is the column offset of the current block of output. Rows restart at 1 each
             // time a new block starts.
             int nextRow = 1; int nextCol = 0;
-            // tmp holds the rightmost column used so far. A new block starts two columns to the
+            // lastCol holds the rightmost column used so far. A new block starts two columns to the
             // right of it.
-            int tmp = 0;
+            int lastCol = 0;
             int nset = 0, npar = 0, nvar = 0, nequ = 0;
             object missing = Type.Missing;
 
@@ -751,12 +751,12 @@ namespace SolverStudio
                     sName = entry.Key;
                     numRows = sizeDict[sName][1];
                     dim = sizeDict[sName][0];
-                    sVer = sizeDict[sName][2];
+                    sType = sizeDict[sName][2];
 
                     // We need to wrap back down to the top and begin a new collection of worksheets if this entry would go over 1,048,576 rows
                     if (nextRow + numRows > 1048000)
                     {
-                        nextCol = tmp + 3;
+                        nextCol = lastCol + 3;
                         nextRow = 1;
                         // If we have already grouped the items, ungroup them to avoid errors for now...
                         if (group)
@@ -770,7 +770,7 @@ namespace SolverStudio
                     // The symbol name goes in the first row, above its data.
                     mySheet.Cells[nextRow, 1 + nextCol].Value2 = sName;
 
-                    if (sVer == 2 || sVer == 3)
+                    if (sType == 2 || sType == 3)
                     {
                         // Variables and equations get an extra header row naming the four value
                         // columns.
@@ -783,11 +783,11 @@ namespace SolverStudio
                     nextRow++;
 
                     // Use the size dictionary to determine the output ranges
-                    if (sVer < 2)
+                    if (sType < 2)
                     {
-                        // The width is dim + sVer, which gives dim columns for a set and dim + 1
+                        // The width is dim + sType, which gives dim columns for a set and dim + 1
                         // for a parameter.
-                        theCell = mySheet.Range[mySheet.Cells[nextRow, 1 + nextCol], mySheet.Cells[numRows + nextRow - 1, dim + sVer + nextCol]];
+                        theCell = mySheet.Range[mySheet.Cells[nextRow, 1 + nextCol], mySheet.Cells[numRows + nextRow - 1, dim + sType + nextCol]];
                         theCell.Value2 = entry.Value;
                     }
                     else
@@ -820,7 +820,7 @@ namespace SolverStudio
                         numRows = 1;
                     }
 
-                    if (sVer == 0)
+                    if (sType == 0)
                     {
                         // For a set, the name covers all of its columns, and a ".dirn" name is
                         // added with the value "Row".
@@ -828,11 +828,11 @@ namespace SolverStudio
                         mySheet.Names.Add(sName + ".dirn", missing, false, missing, missing, missing, missing, missing, missing, "=\"Row\"", missing);
                         nset++;
                     }
-                    else if (sVer == 1)
+                    else if (sType == 1)
                     {
                         // For a parameter, the name covers only its value column, as an R1C1
                         // reference. The index columns get the ".rowindex" name instead.
-                        mySheet.Names.Add(sName, missing, true, missing, missing, missing, missing, missing, missing, "='" + mySheet.Name.Replace("'", "''") + "'!R" + Convert.ToString(nextRow) + "C" + Convert.ToString(nextCol + dim + 1) + ":R" + Convert.ToString(nextRow + numRows - 1) + "C" + Convert.ToString(nextCol + dim + sVer), missing);
+                        mySheet.Names.Add(sName, missing, true, missing, missing, missing, missing, missing, missing, "='" + mySheet.Name.Replace("'", "''") + "'!R" + Convert.ToString(nextRow) + "C" + Convert.ToString(nextCol + dim + 1) + ":R" + Convert.ToString(nextRow + numRows - 1) + "C" + Convert.ToString(nextCol + dim + sType), missing);
 
                         if (dim > 0)
                         {
@@ -841,7 +841,7 @@ namespace SolverStudio
                         }
                         npar++;
                     }
-                    else if (sVer == 2 || sVer == 3)
+                    else if (sType == 2 || sType == 3)
                     {
                         // The name covers the four value columns: level, marginal, lower bound and
                         // upper bound.
@@ -852,15 +852,15 @@ namespace SolverStudio
                             mySheet.Names.Add(sName + ".rowindex", missing, false, missing, missing, missing, missing, missing, missing, "='" + mySheet.Name.Replace("'", "''") + "'!R" + Convert.ToString(nextRow) + "C" + Convert.ToString(nextCol + 1) + ":R" + Convert.ToString(nextRow + numRows - 1) + "C" + Convert.ToString(nextCol + dim), missing);
                             mySheet.Names.Add(sName + ".rowindex.dirn", missing, false, missing, missing, missing, missing, missing, missing, "=\"Row\"", missing);
                         }
-                        if (sVer == 2) nvar++; else nequ++;
+                        if (sType == 2) nvar++; else nequ++;
                     }
 
                     // Indent lists
                     if (group)
                     {
-                        // sVer / 2 is 1 for variables and equations, so their header row is
+                        // sType / 2 is 1 for variables and equations, so their header row is
                         // included in the group. For sets and parameters it is 0.
-                        mySheet.Rows.get__Default(Convert.ToString(nextRow - (int)(sVer / 2)) + ":" +
+                        mySheet.Rows.get__Default(Convert.ToString(nextRow - sType / 2) + ":" +
                                  Convert.ToString(nextRow + numRows - 1), Type.Missing).Group();
                     }
 
@@ -868,10 +868,10 @@ namespace SolverStudio
                     nextRow = nextRow + numRows + 1;
 
                     // This tracks the rightmost column used. Variables and equations use dim + 4
-                    // columns, but this records dim + sVer.
-                    if (dim + sVer + nextCol > tmp)
+                    // columns, but this records dim + sType.
+                    if (dim + sType + nextCol > lastCol)
                     {
-                        tmp = dim + sVer + nextCol;
+                        lastCol = dim + sType + nextCol;
                     }
                 }
 
