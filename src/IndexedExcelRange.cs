@@ -25,13 +25,13 @@ namespace SolverStudio
         {
             _dictIndexToRange = new Dictionary<string, Excel.Range>();
 
-            _dataRange = (Excel.Range)workSheet.get_Range(DefinedName);
+            _dataRange = workSheet.get_Range(DefinedName);
             // The index ranges are found by the names "<DefinedName>.index" and
             // "<DefinedName>.index2"; the second may be missing, and is passed on but never read
             // when the map is built.
-            Excel.Range indexRange = (Excel.Range)workSheet.get_Range(DefinedName + ".index");
+            Excel.Range indexRange = workSheet.get_Range(DefinedName + ".index");
             Excel.Range indexRange2 = null;
-            try { indexRange2 = (Excel.Range)workSheet.get_Range(DefinedName + ".index2"); } catch (COMException) { }
+            try { indexRange2 = workSheet.get_Range(DefinedName + ".index2"); } catch (COMException) { }
             CreateInternalDict(indexRange, indexRange2);
         }
 
