@@ -738,6 +738,8 @@ namespace SolverStudio
             int lastCol = 0;
             int nset = 0, npar = 0, nvar = 0, nequ = 0;
             object missing = Type.Missing;
+            // The new sheet's name as the references below need it: quoted, each apostrophe doubled.
+            string quotedSheetName = "'" + mySheet.Name.Replace("'", "''") + "'";
 
             string[] vsOut = { "Level", "Marginal", "Lower", "Upper" }; 
 
@@ -832,11 +834,11 @@ namespace SolverStudio
                     {
                         // For a parameter, the name covers only its value column, as an R1C1
                         // reference. The index columns get the ".rowindex" name instead.
-                        mySheet.Names.Add(sName, missing, true, missing, missing, missing, missing, missing, missing, "='" + mySheet.Name.Replace("'", "''") + "'!R" + Convert.ToString(nextRow) + "C" + Convert.ToString(nextCol + dim + 1) + ":R" + Convert.ToString(nextRow + numRows - 1) + "C" + Convert.ToString(nextCol + dim + sType), missing);
+                        mySheet.Names.Add(sName, missing, true, missing, missing, missing, missing, missing, missing, "=" + quotedSheetName + "!R" + Convert.ToString(nextRow) + "C" + Convert.ToString(nextCol + dim + 1) + ":R" + Convert.ToString(nextRow + numRows - 1) + "C" + Convert.ToString(nextCol + dim + sType), missing);
 
                         if (dim > 0)
                         {
-                            mySheet.Names.Add(sName + ".rowindex", missing, false, missing, missing, missing, missing, missing, missing, "='" + mySheet.Name.Replace("'", "''") + "'!R" + Convert.ToString(nextRow) + "C" + Convert.ToString(nextCol + 1) + ":R" + Convert.ToString(nextRow + numRows - 1) + "C" + Convert.ToString(nextCol + dim), missing);
+                            mySheet.Names.Add(sName + ".rowindex", missing, false, missing, missing, missing, missing, missing, missing, "=" + quotedSheetName + "!R" + Convert.ToString(nextRow) + "C" + Convert.ToString(nextCol + 1) + ":R" + Convert.ToString(nextRow + numRows - 1) + "C" + Convert.ToString(nextCol + dim), missing);
                             mySheet.Names.Add(sName + ".rowindex.dirn", missing, false, missing, missing, missing, missing, missing, missing, "=\"Row\"", missing);
                         }
                         npar++;
@@ -845,11 +847,11 @@ namespace SolverStudio
                     {
                         // The name covers the four value columns: level, marginal, lower bound and
                         // upper bound.
-                        mySheet.Names.Add(sName, missing, true, missing, missing, missing, missing, missing, missing, "='" + mySheet.Name.Replace("'", "''") + "'!R" + Convert.ToString(nextRow) + "C" + Convert.ToString(nextCol + dim + 1) + ":R" + Convert.ToString(nextRow + numRows - 1) + "C" + Convert.ToString(nextCol + dim + 4), missing);
+                        mySheet.Names.Add(sName, missing, true, missing, missing, missing, missing, missing, missing, "=" + quotedSheetName + "!R" + Convert.ToString(nextRow) + "C" + Convert.ToString(nextCol + dim + 1) + ":R" + Convert.ToString(nextRow + numRows - 1) + "C" + Convert.ToString(nextCol + dim + 4), missing);
 
                         if (dim > 0)
                         {
-                            mySheet.Names.Add(sName + ".rowindex", missing, false, missing, missing, missing, missing, missing, missing, "='" + mySheet.Name.Replace("'", "''") + "'!R" + Convert.ToString(nextRow) + "C" + Convert.ToString(nextCol + 1) + ":R" + Convert.ToString(nextRow + numRows - 1) + "C" + Convert.ToString(nextCol + dim), missing);
+                            mySheet.Names.Add(sName + ".rowindex", missing, false, missing, missing, missing, missing, missing, missing, "=" + quotedSheetName + "!R" + Convert.ToString(nextRow) + "C" + Convert.ToString(nextCol + 1) + ":R" + Convert.ToString(nextRow + numRows - 1) + "C" + Convert.ToString(nextCol + dim), missing);
                             mySheet.Names.Add(sName + ".rowindex.dirn", missing, false, missing, missing, missing, missing, missing, missing, "=\"Row\"", missing);
                         }
                         if (sType == 2) nvar++; else nequ++;
