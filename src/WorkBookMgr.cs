@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using Microsoft.Office.Core;
 using System.IO;
 using System.Windows.Forms;
-using System.Reflection;
 using Microsoft.Scripting;
 using Microsoft.Scripting.Hosting;
 using IronPython;
